@@ -64,7 +64,7 @@ namespace Solredex.CC.TransferHelper
             {
                 try
                 {
-                    if (m_FileTransferModel.IsSend && m_TransferInfoList.Count < 30)
+                    if (m_FileTransferModel.IsSend && m_TransferInfoList.Count < 30 && m_FileTransferModel.CurrentReceiver <= m_FileTransferModel.FileSumLengh)
                     {
                         TransferModel transferModel = new TransferModel
                         {

@@ -1,0 +1,10 @@
+namespace Solredex.CC.Protocols
+{
+    /// <summary>
+    /// 协议版本
+    /// </summary>
+    public enum Version : ushort
+    {
+        V_0001 = 1
+    }
+}
