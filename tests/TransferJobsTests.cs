@@ -52,9 +52,10 @@ namespace Solredex.CC.TransferHelper.Tests
         {
             byte[] bytes = new byte[length];
             new Random(length).NextBytes(bytes);
-            this.m_Files.Add(Path.GetTempFileName());
-            File.WriteAllBytes(this.m_Files[this.m_Files.Count - 1], bytes);
-            return this.m_Files[this.m_Files.Count - 1];
+            string path = Path.GetTempFileName();
+            this.m_Files.Add(path);
+            File.WriteAllBytes(path, bytes);
+            return path;
         }
 
         /// <summary>
