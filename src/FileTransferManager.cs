@@ -75,13 +75,16 @@ namespace Solredex.CC.TransferHelper
                         Solredex.CC.TransferHelper.SendTransfer.SendiMRequestInfo(66, this.m_FileTransferModel.RemotePoint, transferModel);
                         this.m_FileTransferModel.CurrentReceiver++;
 
-                        this.m_TransferInfoList.Add(new TransferInfo
+                        lock (this.m_TransferInfoList)
                         {
-                            RemotePoint = m_FileTransferModel.RemotePoint,
-                            SendCount = 1,
-                            SendDateTime = DateTime.Now,
-                            Transfer = transferModel
-                        });
+                            this.m_TransferInfoList.Add(new TransferInfo
+                            {
+                                RemotePoint = m_FileTransferModel.RemotePoint,
+                                SendCount = 1,
+                                SendDateTime = DateTime.Now,
+                                Transfer = transferModel
+                            });
+                        }
                     }
                 }
                 catch (Exception e)
@@ -98,11 +101,16 @@ namespace Solredex.CC.TransferHelper
             {
                 try
                 {
-                    foreach (TransferInfo item in m_TransferInfoList)
+                    TransferInfo[] items;
+                    lock (this.m_TransferInfoList)
+                    {
+                        items = this.m_TransferInfoList.ToArray();
+                    }
+                    foreach (TransferInfo item in items)
                     {
                         TimeSpan ts;
                         ts = DateTime.Now - item.SendDateTime;
-                        if (ts.Seconds > 5)
+                        if (ts.TotalSeconds > 5)
                         {
                             Solredex.CC.TransferHelper.SendTransfer.SendiMRequestInfo(66, item.RemotePoint, item.Transfer);
                             item.SendDateTime = DateTime.Now;
@@ -125,12 +133,14 @@ namespace Solredex.CC.TransferHelper
             {
                 int CurrentFileStream = DigitalConvert.ToInt(m_FileTransferModel.CurrentReceiver * file_SubcontractSize);
                 byte[] FileBuffer = new byte[file_SubcontractSize];
+                m_FileStream.Position = CurrentFileStream;
                 m_FileStream.Read(FileBuffer, 0, file_SubcontractSize);
                 Buffer.BlockCopy(FileBuffer, 0, b_FileBuffer, 0, DigitalConvert.ToInt(m_FileStream.Length - CurrentFileStream < file_SubcontractSize ? m_FileStream.Length - CurrentFileStream : file_SubcontractSize));
             }
             catch (Exception ex)
             {
                 string er = ex.Message;
+                throw;
             }
             return b_FileBuffer;
         }

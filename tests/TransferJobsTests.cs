@@ -174,7 +174,10 @@ namespace Solredex.CC.TransferHelper.Tests
             }
             Assert.Null(this.Receive(500));
 
-            manager.m_TransferInfoList.RemoveAt(0);
+            lock (manager.m_TransferInfoList)
+            {
+                manager.m_TransferInfoList.RemoveAt(0);
+            }
             Assert.Equal(30, Read<TransferModel>(this.Receive()).FileNumber);
             manager.Stop();
         }
