@@ -87,9 +87,9 @@ namespace Solredex.CC.TransferHelper
                         }
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    string write = e.Message;
+
                 }
                 Thread.Sleep(50);
             }
@@ -108,8 +108,7 @@ namespace Solredex.CC.TransferHelper
                     }
                     foreach (TransferInfo item in items)
                     {
-                        TimeSpan ts;
-                        ts = DateTime.Now - item.SendDateTime;
+                        TimeSpan ts = DateTime.Now - item.SendDateTime;
                         if (ts.TotalSeconds > 5)
                         {
                             Solredex.CC.TransferHelper.SendTransfer.SendiMRequestInfo(66, item.RemotePoint, item.Transfer);
@@ -129,19 +128,11 @@ namespace Solredex.CC.TransferHelper
         private byte[] GetTransferModel()
         {
             byte[] b_FileBuffer = new byte[file_SubcontractSize];
-            try
-            {
-                int CurrentFileStream = DigitalConvert.ToInt(m_FileTransferModel.CurrentReceiver * file_SubcontractSize);
-                byte[] FileBuffer = new byte[file_SubcontractSize];
-                m_FileStream.Position = CurrentFileStream;
-                m_FileStream.Read(FileBuffer, 0, file_SubcontractSize);
-                Buffer.BlockCopy(FileBuffer, 0, b_FileBuffer, 0, DigitalConvert.ToInt(m_FileStream.Length - CurrentFileStream < file_SubcontractSize ? m_FileStream.Length - CurrentFileStream : file_SubcontractSize));
-            }
-            catch (Exception ex)
-            {
-                string er = ex.Message;
-                throw;
-            }
+            int CurrentFileStream = DigitalConvert.ToInt(m_FileTransferModel.CurrentReceiver * file_SubcontractSize);
+            byte[] FileBuffer = new byte[file_SubcontractSize];
+            m_FileStream.Position = CurrentFileStream;
+            m_FileStream.Read(FileBuffer, 0, file_SubcontractSize);
+            Buffer.BlockCopy(FileBuffer, 0, b_FileBuffer, 0, DigitalConvert.ToInt(m_FileStream.Length - CurrentFileStream < file_SubcontractSize ? m_FileStream.Length - CurrentFileStream : file_SubcontractSize));
             return b_FileBuffer;
         }
 
