@@ -72,7 +72,7 @@ namespace Solredex.CC.TransferHelper
                             FileNumber = this.m_FileTransferModel.CurrentReceiver,
                             FileByte = GetTransferModel()
                         };
-                        Solredex.CC.TransferHelper.SendTransfer.SendiMRequestInfo(66, this.m_FileTransferModel.RemotePoint, transferModel);
+                        SendTransfer.SendiMRequestInfo(66, this.m_FileTransferModel.RemotePoint, transferModel);
                         this.m_FileTransferModel.CurrentReceiver++;
 
                         lock (this.m_TransferInfoList)
@@ -111,7 +111,7 @@ namespace Solredex.CC.TransferHelper
                         TimeSpan ts = DateTime.Now - item.SendDateTime;
                         if (ts.TotalSeconds > 5)
                         {
-                            Solredex.CC.TransferHelper.SendTransfer.SendiMRequestInfo(66, item.RemotePoint, item.Transfer);
+                            SendTransfer.SendiMRequestInfo(66, item.RemotePoint, item.Transfer);
                             item.SendDateTime = DateTime.Now;
                             item.SendCount++;
                         }
@@ -147,7 +147,7 @@ namespace Solredex.CC.TransferHelper
             string unitstring = _compactFormat ?
                 bytes.ToString("F") + " " :
                 ((int)bytes).ToString();
-            return unitstring + ((FileTransferManager.Unit)counter).ToString();
+            return unitstring + ((Unit)counter).ToString();
         }
 
         public void Start()
