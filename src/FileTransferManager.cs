@@ -70,7 +70,7 @@ namespace Solredex.CC.TransferHelper
                         {
                             Id = this.m_FileTransferModel.ID,
                             FileNumber = this.m_FileTransferModel.CurrentReceiver,
-                            FileByte = GetTransferModel()
+                            FileByte = ReadSegment()
                         };
                         SendTransfer.SendiMRequestInfo(66, this.m_FileTransferModel.RemotePoint, transferModel);
                         this.m_FileTransferModel.CurrentReceiver++;
@@ -125,14 +125,14 @@ namespace Solredex.CC.TransferHelper
             }
         }
 
-        private byte[] GetTransferModel()
+        private byte[] ReadSegment()
         {
             byte[] b_FileBuffer = new byte[file_SubcontractSize];
-            int CurrentFileStream = DigitalConvert.ToInt(m_FileTransferModel.CurrentReceiver * file_SubcontractSize);
+            int fileOffset = DigitalConvert.ToInt(m_FileTransferModel.CurrentReceiver * file_SubcontractSize);
             byte[] FileBuffer = new byte[file_SubcontractSize];
-            m_FileStream.Position = CurrentFileStream;
+            m_FileStream.Position = fileOffset;
             m_FileStream.Read(FileBuffer, 0, file_SubcontractSize);
-            Buffer.BlockCopy(FileBuffer, 0, b_FileBuffer, 0, DigitalConvert.ToInt(m_FileStream.Length - CurrentFileStream < file_SubcontractSize ? m_FileStream.Length - CurrentFileStream : file_SubcontractSize));
+            Buffer.BlockCopy(FileBuffer, 0, b_FileBuffer, 0, DigitalConvert.ToInt(m_FileStream.Length - fileOffset < file_SubcontractSize ? m_FileStream.Length - fileOffset : file_SubcontractSize));
             return b_FileBuffer;
         }
 
