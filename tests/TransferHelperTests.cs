@@ -16,9 +16,9 @@ using Xunit;
 namespace Solredex.CC.TransferHelper.Tests
 {
     /// <summary>
-    /// 每个任务一个测试，数据报由127.0.0.1上的UdpClient接收
+    /// 数据报由127.0.0.1上的UdpClient接收
     /// </summary>
-    public class TransferJobsTests : IDisposable
+    public class TransferHelperTests : IDisposable
     {
         private class Packet
         {
@@ -36,7 +36,7 @@ namespace Solredex.CC.TransferHelper.Tests
             get { return (IPEndPoint)this.m_Listener.Client.LocalEndPoint; }
         }
 
-        static TransferJobsTests()
+        static TransferHelperTests()
         {
             AppStaticData.CurrentUserInfo = new AccountInfoModel { UserIdentity = "me" };
             AppStaticData.NetWorkServer = new NetWorkServer(0);
@@ -96,7 +96,7 @@ namespace Solredex.CC.TransferHelper.Tests
             string path = this.MakeFile(2000);
             FileTransferManager manager = new FileTransferManager(path);
             FileTransferModel model = manager.m_FileTransferModel;
-            Assert.True(Guid.TryParse(model.ID, out Guid id));
+            Assert.True(Guid.TryParse(model.ID, out _));
             Assert.Equal(new[] { Path.GetFileName(path), Path.GetExtension(path), path, "1.95 KB" }, new[] { model.FileName, model.FileSuffix, model.FilePath, model.FileLength });
             Assert.Equal(2, model.FileSumLengh);
             Assert.Equal(0, model.CurrentReceiver);
